@@ -1,0 +1,14 @@
+using System.Windows.Media;
+
+namespace Ets2Overlay;
+
+/// <summary>All colours a speedometer needs.</summary>
+public sealed record GaugeTheme(
+    Color Bezel1, Color Bezel2,     // chrome ring, light edge + dark rim
+    Color Dial1, Color Dial2,       // face gradient
+    Color Ticks, Color Numbers,     // scale marks and labels
+    Color Needle, Color Cap,        // pointer and hub
+    Color Digital,                  // digital readouts
+    Color Glow,                     // needle halo / bloom
+    string NumberFont,              // speed digits
+    bool NumberBold);
