@@ -6,7 +6,7 @@ namespace Ets2Overlay;
 /// <summary>Die Einstellungen des Overlays, als JSON unter <c>%APPDATA%</c> gespeichert.</summary>
 public sealed class OverlaySettings
 {
-    private static readonly string Dir = Path.Combine(
+    internal static readonly string Dir = Path.Combine(
         Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "ETS2Overlay");
     private static readonly string FilePath = Path.Combine(Dir, "settings.json");
     private static readonly JsonSerializerOptions Json = new() { WriteIndented = true };
