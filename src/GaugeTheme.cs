@@ -2,7 +2,10 @@ using System.Windows.Media;
 
 namespace Ets2Overlay;
 
-/// <summary>All colours a speedometer needs.</summary>
+/// <summary>
+/// All colours a speedometer needs. A record is immutable, so changing a colour means assigning a
+/// new Theme, which redraws.
+/// </summary>
 public sealed record GaugeTheme(
     Color Bezel1, Color Bezel2,     // chrome ring, light edge + dark rim
     Color Dial1, Color Dial2,       // face gradient
@@ -10,5 +13,5 @@ public sealed record GaugeTheme(
     Color Needle, Color Cap,        // pointer and hub
     Color Digital,                  // digital readouts
     Color Glow,                     // needle halo / bloom
-    string NumberFont,              // speed digits
-    bool NumberBold);
+    string NumberFont = "Bahnschrift",  // speed digits
+    bool NumberBold = true);
