@@ -15,12 +15,19 @@ public class LicenseTests
         return port;
     }
 
+    /// <summary>The stand-in on a free loopback port, with the licence check pointed at it.</summary>
+    private static RefusingLicenseServer StartServer()
+    {
+        int port = FreePort();
+        var server = new RefusingLicenseServer(port);
+        Environment.SetEnvironmentVariable("ETS2OVERLAY_LICENSE_URL", $"http://127.0.0.1:{port}/");
+        return server;
+    }
+
     [Fact]
     public async Task KeyCheckedWithTheServerIsNotValid()
     {
-        int port = FreePort();
-        using var server = new RefusingLicenseServer(port);
-        Environment.SetEnvironmentVariable("ETS2OVERLAY_LICENSE_URL", $"http://127.0.0.1:{port}/");
+        using RefusingLicenseServer server = StartServer();
 
         LicenseResult r = await License.CheckOnlineAsync("ABCD-1234");
 
@@ -34,9 +41,7 @@ public class LicenseTests
     [Fact]
     public async Task BlankKeyIsFreeWithoutRequest()
     {
-        int port = FreePort();
-        using var server = new RefusingLicenseServer(port);
-        Environment.SetEnvironmentVariable("ETS2OVERLAY_LICENSE_URL", $"http://127.0.0.1:{port}/");
+        using RefusingLicenseServer server = StartServer();
 
         LicenseResult r = await License.CheckOnlineAsync("   ");
 
