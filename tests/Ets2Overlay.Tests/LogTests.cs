@@ -5,7 +5,7 @@ public class LogTests
     [Fact]
     public void ResetStartsAFreshLogAndWriteAppends()
     {
-        string path = Path.Combine(TempHome.Dir, "overlay.log");
+        string path = Path.Combine(OverlaySettings.Dir, "overlay.log");
         Log.Write("alt");
         Log.Reset();
         Parallel.For(0, 20, i => Log.Write("Zeile " + i));

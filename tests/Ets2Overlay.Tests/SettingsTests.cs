@@ -2,7 +2,7 @@ namespace Ets2Overlay.Tests;
 
 public class SettingsTests
 {
-    private static string FilePath => Path.Combine(TempHome.Dir, "settings.json");
+    private static string FilePath => Path.Combine(OverlaySettings.Dir, "settings.json");
 
     [Fact]
     public void SaveThenLoadKeepsValuesAreasAndLayouts()
@@ -27,7 +27,7 @@ public class SettingsTests
     [Fact]
     public void BrokenFileLoadsDefaults()
     {
-        Directory.CreateDirectory(TempHome.Dir);
+        Directory.CreateDirectory(OverlaySettings.Dir);
         File.WriteAllText(FilePath, "{ kaputt");
         Assert.Equal("Fahrer", OverlaySettings.Load().DriverName);
 

@@ -17,6 +17,4 @@ internal static class TempHome
         if (!OverlaySettings.Dir.StartsWith(Root))
             throw new InvalidOperationException("Settings folder is not the temporary one: " + OverlaySettings.Dir);
     }
-
-    public static string Dir => Path.Combine(Root, "ETS2Overlay");
 }
