@@ -100,7 +100,8 @@ public partial class OverlayWindow : Window
             SetTransform(h, settings.Layout((string)h.Tag));
         }
         // Erst nach dem Layout-Durchlauf messen, sonst steht ActualWidth noch auf 0.
-        Dispatcher.BeginInvoke(() => ClampIntoView(), System.Windows.Threading.DispatcherPriority.Loaded);
+        // Zurückgeschobene Bereiche werden gespeichert.
+        Dispatcher.BeginInvoke(() => { if (ClampIntoView()) LayoutChanged?.Invoke(); }, System.Windows.Threading.DispatcherPriority.Loaded);
     }
 
     // Schiebt sichtbare Bereiche, die über den Rand ragen, zurück ins Fenster;

@@ -18,8 +18,8 @@ public sealed class RetarderLever:FrameworkElement{
  Typeface tf=new(new FontFamily("Bahnschrift"),FontStyles.Normal,FontWeights.Bold,FontStretches.Normal);var title=new FormattedText("RETARDER",System.Globalization.CultureInfo.InvariantCulture,FlowDirection.LeftToRight,tf,9,Label,dpi);dc.DrawText(title,new Point((w-title.Width)/2,0));
  // Step 0 sits at the top and step st at the bottom. Example: h=150 and st=4 put step 1 at
  // 22+96*1/4=46.
- double top=22,bot=h-32;double Y(int s)=>top+(bot-top)*s/st;
- double x=Math.Clamp(w*0.45,36,w-40);var shaft=new Rect(x-13,top-4,26,bot-top+8);dc.DrawRoundedRectangle(new LinearGradientBrush(t.Bezel1,t.Bezel2,0),null,shaft,8,8);dc.DrawRoundedRectangle(new SolidColorBrush(Color.FromRgb(12,12,12)),null,new Rect(x-3,top,6,bot-top),3,3);
+ double top=22,bot=Math.Max(top,h-32);double Y(int s)=>top+(bot-top)*s/st;
+ double x=Math.Clamp(w*0.45,36,Math.Max(36,w-40));var shaft=new Rect(x-13,top-4,26,bot-top+8);dc.DrawRoundedRectangle(new LinearGradientBrush(t.Bezel1,t.Bezel2,0),null,shaft,8,8);dc.DrawRoundedRectangle(new SolidColorBrush(Color.FromRgb(12,12,12)),null,new Rect(x-3,top,6,bot-top),3,3);
  // The range is inclusive, so st+1 ticks are drawn. Only the tick equal to Level is highlighted.
  for(int s=0;s<=st;s++){bool lit=s==Level;var pen=new Pen(lit?Accent:Label,lit?2:1);dc.DrawLine(pen,new Point(x+14,Y(s)),new Point(x+20,Y(s)));var tx=new FormattedText(s==0?"0":s.ToString(System.Globalization.CultureInfo.InvariantCulture),System.Globalization.CultureInfo.InvariantCulture,FlowDirection.LeftToRight,tf,11,lit?Accent:Label,dpi);dc.DrawText(tx,new Point(x+23,Y(s)-tx.Height/2));}
  double y=Y((int)Math.Min(Level,(uint)st));var stem=new Pen(new LinearGradientBrush(t.Bezel1,t.Bezel2,90),6){StartLineCap=PenLineCap.Round,EndLineCap=PenLineCap.Round};dc.DrawLine(stem,new Point(x,y),new Point(x-20,y+6));
