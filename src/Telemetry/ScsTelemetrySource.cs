@@ -26,10 +26,10 @@ namespace Ets2Overlay.Telemetry
 
         private readonly SCSSdkConvert _convert = new SCSSdkConvert();
         /// <summary>
-        /// 32 * 1024 = 32768, the same as MapSize. A larger buffer makes every ReadArray throw and
-        /// forces a reconnect on each tick.
+        /// As long as the view. A larger buffer makes every ReadArray throw and forces a reconnect
+        /// on each tick.
         /// </summary>
-        private readonly byte[] _buffer = new byte[32 * 1024];
+        private readonly byte[] _buffer = new byte[MapSize];
 
         private MemoryMappedFile _map;
         private MemoryMappedViewAccessor _view;
@@ -273,7 +273,7 @@ namespace Ets2Overlay.Telemetry
             }
         }
 
-        // Zweiter Baukasten – nur die zusätzlichen Felder.
+        // Alle Felder, die MapBasic nicht setzt.
         private static void MapExtended(SCSTelemetry t, TelemetryData d)
         {
             SCSTelemetry.Truck truck = t.TruckValues;
@@ -363,11 +363,11 @@ namespace Ets2Overlay.Telemetry
             // Position / Raumlage
             SCSTelemetry.DPlacement place = cur.PositionValue;
             d.PosX = place.Position.X;
+            d.PosZ = place.Position.Z;
             // The heading below turns SDK fractions of a turn into degrees: 0 gives 0°, 0.25 gives
             // 270°, 0.75 gives 90°. The modulo maps 360 back to 0.
-            d.PosZ = place.Position.Z;
             // Heading 0 = Nord (+Z-Blick), 0,25 = Ost (+X-Blick); im Uhrzeigersinn positiv.
-            d.HeadingDeg = (float)(((360.0 - place.Orientation.Heading * 360.0) % 360.0));
+            d.HeadingDeg = (float)((360.0 - place.Orientation.Heading * 360.0) % 360.0);
 
             // Spieldaten
             d.GameName = t.Game.ToString().ToUpperInvariant();
@@ -483,7 +483,7 @@ namespace Ets2Overlay.Telemetry
             // A scale of zero or below falls back to 19. Navigation distance arrives in metres.
             // The delivery time must be non-zero, not uint.MaxValue, and at most 525600 minutes
             // (365 × 1440) ahead of game time; times already passed are kept.
-            TelemetryData d = new TelemetryData
+            return new TelemetryData
             {
                 Connected = true,
                 IsAts = t.Game == SCSGame.Ats,
@@ -528,9 +528,8 @@ namespace Ets2Overlay.Telemetry
                 DeliveryTimeMinutes = (job.DeliveryTime.Value > 0 && job.DeliveryTime.Value != uint.MaxValue
                                         && (long)job.DeliveryTime.Value - (long)t.CommonValues.GameTime.Value <= 525600)
                                         ? job.DeliveryTime.Value : 0,
-                PlannedDistanceKm = (float)job.PlannedDistanceKm,
+                PlannedDistanceKm = job.PlannedDistanceKm,
             };
-            return d;
         }
 
         /// <summary>

@@ -7,11 +7,10 @@ namespace Ets2Overlay.Telemetry
     public sealed class TelemetryData
     {
         // Verbindung
-        public bool Connected { get; set; }
         /// <summary>
-        /// Connected is true only when live game data was mapped; waiting and error frames leave it
-        /// false.
+        /// True only when live game data was mapped; waiting and error frames leave it false.
         /// </summary>
+        public bool Connected { get; set; }
         public bool IsAts { get; set; }
         public bool Paused { get; set; }
         public string Status { get; set; } = "";
