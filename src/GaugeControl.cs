@@ -133,7 +133,7 @@ public sealed class GaugeControl : FrameworkElement
 
         // ---- digital readout ----
         bool over = Limit >= 1 && (IsSpeedometer ? Speed > (Limit + 2) : Speed >= Limit);
-        var numFg = over ? Warn : (Brush)new SolidColorBrush(th.Digital);
+        var numFg = over ? Warn : new SolidColorBrush(th.Digital);
         var digFace = new Typeface(new FontFamily("Bahnschrift"), FontStyles.Normal, FontWeights.Bold, FontStretches.Normal);
         // The magnitude is shown, so a negative value reads as positive.
         var digit = new FormattedText(Math.Round(Math.Abs(Speed)).ToString("0", System.Globalization.CultureInfo.InvariantCulture),

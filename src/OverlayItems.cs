@@ -171,7 +171,7 @@ public static class OverlayItems
     ];
 
     /// <summary>Schlüssel der Abschnitte und Felder, die standardmäßig aus sind.</summary>
-    private static readonly System.Collections.Generic.HashSet<string> DefaultOff =
+    private static readonly HashSet<string> DefaultOff =
         [.. Areas.Where(a => !a.On).Select(a => a.Key),
          .. Areas.SelectMany(a => a.Fields).Where(f => !f.On).Select(f => f.Key)];
 

@@ -24,7 +24,7 @@ public sealed class OverlayViewModel : INotifyPropertyChanged
     private Brush _onAccent = Brushes.White;
     private OverlayStyle _style = OverlayStyle.All[0];
     private Effect _effect;
-    private System.Windows.Media.FontFamily _font = new("Bahnschrift");
+    private FontFamily _font = new("Bahnschrift");
     private Transform _tagTransform = Transform.Identity;
     private Brush _panelBorder = Brushes.Transparent;
 
@@ -89,7 +89,7 @@ public sealed class OverlayViewModel : INotifyPropertyChanged
 
     private void BuildStyleResources(Color accent)
     {
-        _font = new System.Windows.Media.FontFamily(_style.Font);
+        _font = new FontFamily(_style.Font);
         _effect = _style.Shadow switch
         {
             "glow" => new DropShadowEffect { Color = accent, BlurRadius = 16, ShadowDepth = 0, Opacity = 0.75 },
@@ -124,7 +124,7 @@ public sealed class OverlayViewModel : INotifyPropertyChanged
     public double LimitValue => HasSpeedLimit ? Km(_d.SpeedLimitKmh) : 0;
     public string GaugeGear => _s.IsShown("speed.gear") ? GearText : "";
 
-    public System.Windows.Media.FontFamily OverlayFont => _font;
+    public FontFamily OverlayFont => _font;
     public Effect PanelEffect => _effect;
     public Transform TagTransform => _tagTransform;
     public Brush PanelBorderBrush => _panelBorder;
@@ -161,11 +161,11 @@ public sealed class OverlayViewModel : INotifyPropertyChanged
     private int WatermarkCorner =>
         (int)(DateTime.UtcNow.Ticks / TimeSpan.FromSeconds(45).Ticks % 4);
 
-    public System.Windows.HorizontalAlignment WatermarkH =>
-        WatermarkCorner is 1 or 2 ? System.Windows.HorizontalAlignment.Right : System.Windows.HorizontalAlignment.Left;
+    public HorizontalAlignment WatermarkH =>
+        WatermarkCorner is 1 or 2 ? HorizontalAlignment.Right : HorizontalAlignment.Left;
 
-    public System.Windows.VerticalAlignment WatermarkV =>
-        WatermarkCorner is 2 or 3 ? System.Windows.VerticalAlignment.Bottom : System.Windows.VerticalAlignment.Top;
+    public VerticalAlignment WatermarkV =>
+        WatermarkCorner is 2 or 3 ? VerticalAlignment.Bottom : VerticalAlignment.Top;
 
     // Visibility is looked up per key in XAML while hidden areas are pulled apart by the editor,
     // so the looks are one generic lookup each rather than a property per key.
@@ -383,13 +383,11 @@ public sealed class OverlayViewModel : INotifyPropertyChanged
         _ => _accent,
     };
 
-    /// <summary>0 = centre, left of it is negative in the game, so the pointer moves right to match the wheel.</summary>
     public double ThrottleFraction => Math.Clamp(_d.InThrottle, 0f, 1f);
     public double BrakeFraction => Math.Clamp(_d.InBrake, 0f, 1f);
     public double ClutchFraction => Math.Clamp(_d.InClutch, 0f, 1f);
-    /// <summary>
-    /// An input of −0.5 gives +27.5. The result is clamped to ±55.
-    /// </summary>
+    /// <summary>0 = centre, left of it is negative in the game, so the pointer moves right to match the wheel.
+    /// An input of −0.5 gives +27.5. The result is clamped to ±55.</summary>
     public double SteeringOffset => Math.Clamp(-_d.InSteering, -1f, 1f) * 55f;
 
     // ----- instrument frame and retarder lever ------------------------------
@@ -616,7 +614,7 @@ public sealed class OverlayViewModel : INotifyPropertyChanged
 
     public Brush WarnBrush => _warn;
 
-    // ----- new telemetry ----------------------------------------------------
+    // ----- gear, fuel and lamps ---------------------------------------------
 
     public string GearText => _d.Gear > 0 ? $"D{_d.Gear}" : _d.Gear == 0 ? "N" : $"R{-_d.Gear}";
 

@@ -87,7 +87,7 @@ public partial class OverlayWindow : Window
         HotkeyRegistered = Native.RegisterHotKey(_hwnd, HotkeyToggle, HotkeyModifiers, Native.VK_F10)
                          & Native.RegisterHotKey(_hwnd, HotkeyEdit, HotkeyModifiers, Native.VK_F9);
         // Hält das Overlay jede Sekunde über allen anderen Fenstern.
-        _topmostTimer!.Start();
+        _topmostTimer.Start();
     }
 
     // ---- Layout ----
@@ -101,7 +101,7 @@ public partial class OverlayWindow : Window
         }
         // Erst nach dem Layout-Durchlauf messen, sonst steht ActualWidth noch auf 0.
         // Zurückgeschobene Bereiche werden gespeichert.
-        Dispatcher.BeginInvoke(() => { if (ClampIntoView()) LayoutChanged?.Invoke(); }, System.Windows.Threading.DispatcherPriority.Loaded);
+        Dispatcher.BeginInvoke(() => { if (ClampIntoView()) LayoutChanged?.Invoke(); }, DispatcherPriority.Loaded);
     }
 
     // Schiebt sichtbare Bereiche, die über den Rand ragen, zurück ins Fenster;
@@ -290,7 +290,7 @@ public partial class OverlayWindow : Window
     {
         // The walk stops at the host, so the host's own area tag is never returned. A click on the
         // host itself gives null.
-        for (var d = source as System.Windows.DependencyObject; d != null && d != host; d = System.Windows.Media.VisualTreeHelper.GetParent(d))
+        for (var d = source as DependencyObject; d != null && d != host; d = VisualTreeHelper.GetParent(d))
         {
             if (d is FrameworkElement fe && fe.Tag is string tag)
             {
@@ -459,7 +459,7 @@ public partial class OverlayWindow : Window
     protected override void OnClosed(EventArgs e)
     {
         // Stopped first so BringToTop never runs on a closed window.
-        _topmostTimer!.Stop();
+        _topmostTimer.Stop();
         if (_hwnd != IntPtr.Zero)
         {
             Native.UnregisterHotKey(_hwnd, HotkeyToggle);
