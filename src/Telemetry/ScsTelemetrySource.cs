@@ -26,8 +26,7 @@ namespace Ets2Overlay.Telemetry
 
         private readonly SCSSdkConvert _convert = new SCSSdkConvert();
         /// <summary>
-        /// As long as the view. A larger buffer makes every ReadArray throw and forces a reconnect
-        /// on each tick.
+        /// As long as the view, so one ReadArray copies the whole block.
         /// </summary>
         private readonly byte[] _buffer = new byte[MapSize];
 
